@@ -1,0 +1,13 @@
+namespace Mundial2026.Models;
+
+/// <summary>
+/// The members and their order mirror WearMatchStatus and SimulatedMatchEventType.
+/// </summary>
+public enum LiveMatchStatus
+{
+    Upcoming,
+    Live,
+    Goal,
+    Var,
+    Finished
+}

@@ -1,0 +1,7 @@
+namespace Mundial2026.Models;
+
+public sealed class WorldCupGroup
+{
+    public required string Name { get; init; }
+    public required IReadOnlyList<WorldCupTeam> Teams { get; init; }
+}
