@@ -1,7 +1,7 @@
 namespace Mundial2026.Models;
 
 /// <summary>
-/// The members and their order mirror WearMatchStatus and SimulatedMatchEventType.
+/// The first five members and their order mirror WearMatchStatus and SimulatedMatchEventType.
 /// </summary>
 public enum LiveMatchStatus
 {
@@ -9,5 +9,7 @@ public enum LiveMatchStatus
     Live,
     Goal,
     Var,
-    Finished
+    Finished,
+    Halftime,
+    ExtraTime
 }

@@ -7,7 +7,8 @@ namespace Mundial2026.Services;
 
 public sealed class EspnRealMatchFeedService : IRealMatchFeedService
 {
-    private const string ScoreboardUrl = "https://site.api.espn.com/apis/site/v2/sports/soccer/fifa.world/scoreboard";
+    private const string ScoreboardUrlKey = "copa7.espn.scoreboard_url";
+    private const string DefaultScoreboardUrl = "https://site.api.espn.com/apis/site/v2/sports/soccer/fifa.world/scoreboard";
     private static readonly HttpClient HttpClient = new()
     {
         Timeout = TimeSpan.FromSeconds(12)
@@ -54,6 +55,9 @@ public sealed class EspnRealMatchFeedService : IRealMatchFeedService
 
         return null;
     }
+
+    private static string ScoreboardUrl
+        => Preferences.Default.Get(ScoreboardUrlKey, DefaultScoreboardUrl).TrimEnd('/');
 
     private static IEnumerable<DateTime> GetDateCandidates(WorldCupMatch match)
     {

@@ -2,7 +2,7 @@ namespace Mundial2026.Services;
 
 public interface IPremiumBillingService
 {
-    Task<PremiumBillingProduct> GetPremiumProductAsync(CancellationToken cancellationToken = default);
+    Task<PremiumBillingProduct?> GetPremiumProductAsync(CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Refresh, purchase and restore each return the resulting entitlement, so callers should

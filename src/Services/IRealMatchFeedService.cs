@@ -7,5 +7,5 @@ public interface IRealMatchFeedService
     /// <summary>
     /// The snapshot is for one match, identified by the match passed in.
     /// </summary>
-    Task<RealMatchFeedSnapshot> GetSnapshotAsync(WorldCupMatch match, CancellationToken cancellationToken = default);
+    Task<RealMatchFeedSnapshot?> GetSnapshotAsync(WorldCupMatch match, CancellationToken cancellationToken = default);
 }

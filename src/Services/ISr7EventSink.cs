@@ -22,7 +22,8 @@ public enum LiveMatchPipelineEventType
     Final,
     Penalty,
     /// <summary>
-    /// Penalty and Qualification have no matching member in the status enums.
+    /// Penalty, Qualification and RedCard have no matching member in the status enums.
     /// </summary>
-    Qualification
+    Qualification,
+    RedCard
 }

@@ -47,7 +47,7 @@ public sealed class Sr7ProjectionService
         };
     }
 
-    private static ProjectionGroup BuildProjectionGroup(WorldCupGroup group, IReadOnlyList<ProjectedMatch> projectedMatches)
+    internal static ProjectionGroup BuildProjectionGroup(WorldCupGroup group, IReadOnlyList<ProjectedMatch> projectedMatches)
     {
         var standings = group.Teams.ToDictionary(
             team => team.Name,

@@ -526,8 +526,8 @@ public sealed class MatchesViewModel : BindableObject
         return new RealMatchFeedChange(
             Snapshot: snapshot,
             EventType: LiveMatchPipelineEventType.Goal,
-            Reason: $"Gol {scorer}",
-            FavoriteTeamScored: homeScored);
+            EventName: $"Gol {scorer}",
+            GoalByHomeTeam: homeScored);
     }
 
     /// <summary>
