@@ -17,22 +17,7 @@ public sealed class Sr7ProjectionService
 
         var projectedMatches = matches
             .Where(match => scoreByMatch.ContainsKey(match.MatchNumber))
-            .Select(match =>
-            {
-                var score = scoreByMatch[match.MatchNumber];
-                return new ProjectedMatch
-                {
-                    MatchNumber = match.MatchNumber,
-                    GroupName = match.GroupName,
-                    DateLabel = match.DateLabel,
-                    TimeEt = match.TimeEt,
-                    Venue = match.Venue,
-                    HomeTeam = match.HomeTeam,
-                    AwayTeam = match.AwayTeam,
-                    HomeScore = score.HomeScore,
-                    AwayScore = score.AwayScore
-                };
-            })
+            .Select(match => ToProjectedMatch(match, scoreByMatch[match.MatchNumber].HomeScore, scoreByMatch[match.MatchNumber].AwayScore))
             .OrderBy(match => match.MatchNumber)
             .ToArray();
 
@@ -44,6 +29,22 @@ public sealed class Sr7ProjectionService
         {
             Groups = projectionGroups,
             Matches = projectedMatches
+        };
+    }
+
+    internal static ProjectedMatch ToProjectedMatch(WorldCupMatch match, int homeScore, int awayScore)
+    {
+        return new ProjectedMatch
+        {
+            MatchNumber = match.MatchNumber,
+            GroupName = match.GroupName,
+            DateLabel = match.DateLabel,
+            TimeEt = match.TimeEt,
+            Venue = match.Venue,
+            HomeTeam = match.HomeTeam,
+            AwayTeam = match.AwayTeam,
+            HomeScore = homeScore,
+            AwayScore = awayScore
         };
     }
 

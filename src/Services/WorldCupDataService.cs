@@ -150,18 +150,7 @@ public sealed class WorldCupDataService
                 continue;
             }
 
-            playedMatches.Add(new ProjectedMatch
-            {
-                MatchNumber = match.MatchNumber,
-                GroupName = match.GroupName,
-                DateLabel = match.DateLabel,
-                TimeEt = match.TimeEt,
-                Venue = match.Venue,
-                HomeTeam = match.HomeTeam,
-                AwayTeam = match.AwayTeam,
-                HomeScore = snapshot.HomeScore,
-                AwayScore = snapshot.AwayScore
-            });
+            playedMatches.Add(Sr7ProjectionService.ToProjectedMatch(match, snapshot.HomeScore, snapshot.AwayScore));
 
             if (snapshot.Status == LiveMatchStatus.Finished)
             {
