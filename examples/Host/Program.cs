@@ -462,13 +462,7 @@ sealed class JsonFilePreferences(string path) : IPreferences
             ? (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture)
             : defaultValue;
 
-    private void Save()
-    {
-        lock (values)
-        {
-            File.WriteAllText(path, JsonSerializer.Serialize(values));
-        }
-    }
+    private void Save() => File.WriteAllText(path, JsonSerializer.Serialize(values));
 }
 
 sealed class PrintingBrowser : IBrowser
