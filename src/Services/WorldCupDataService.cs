@@ -125,7 +125,6 @@ public sealed class WorldCupDataService
     private static IReadOnlyList<(string GroupName, StandingRow Row)> RankBestThirds(IEnumerable<ProjectionGroup> groups)
     {
         return groups
-            .Where(group => group.Rows.Count > 2)
             .Select(group => (group.GroupName, Row: group.Rows[2]))
             .OrderByDescending(third => third.Row.Points)
             .ThenByDescending(third => third.Row.GoalDifference)
