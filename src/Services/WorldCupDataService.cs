@@ -199,8 +199,8 @@ public sealed class WorldCupDataService
             return slot;
         }
 
-        var group = tables.FirstOrDefault(table => table.GroupName == "Grupo " + slot[1]);
-        return group is null || group.Rows.All(row => row.Played == 0)
+        var group = tables.First(table => table.GroupName == "Grupo " + slot[1]);
+        return group.Rows.All(row => row.Played == 0)
             ? slot
             : group.Rows[slot[0] - '1'].TeamName;
     }
