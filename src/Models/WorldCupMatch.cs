@@ -68,6 +68,11 @@ public sealed class WorldCupMatch : BindableObject
         liveMinute = minute;
         liveStatus = status;
         latestEvent = eventText;
+        OnPropertyChanged(nameof(HomeScore));
+        OnPropertyChanged(nameof(AwayScore));
+        OnPropertyChanged(nameof(LiveMinute));
+        OnPropertyChanged(nameof(LiveStatus));
+        OnPropertyChanged(nameof(LatestEvent));
         OnPropertyChanged(nameof(HasLiveScore));
         OnPropertyChanged(nameof(LiveScoreText));
         OnPropertyChanged(nameof(LiveSummary));

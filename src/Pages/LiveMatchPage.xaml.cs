@@ -25,8 +25,8 @@ public partial class LiveMatchPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
-        await viewModel.InitializeAsync(matchNumber);
         viewModel.StartLiveRefresh();
+        await viewModel.InitializeAsync(matchNumber);
     }
 
     protected override void OnDisappearing()

@@ -14,13 +14,13 @@ public partial class MatchesPage : ContentPage
     {
         base.OnAppearing();
 
+        if (BindingContext is MatchesViewModel strongLiveViewModel)
+            strongLiveViewModel.StartLiveRefresh();
+
         if (BindingContext is MatchesViewModel viewModel && viewModel.Matches.Count == 0)
         {
             await viewModel.LoadMatchesAsync();
         }
-
-        if (BindingContext is MatchesViewModel strongLiveViewModel)
-            strongLiveViewModel.StartLiveRefresh();
     }
 
     protected override void OnDisappearing()

@@ -16,8 +16,8 @@ public partial class QualifiedPage : ContentPage
 
         if (BindingContext is QualifiedViewModel viewModel)
         {
-            await viewModel.LoadQualifiedAsync();
             viewModel.StartAutoRefresh();
+            await viewModel.LoadQualifiedAsync();
         }
     }
 

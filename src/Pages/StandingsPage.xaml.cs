@@ -16,8 +16,8 @@ public partial class StandingsPage : ContentPage
 
         if (BindingContext is StandingsViewModel viewModel)
         {
-            await viewModel.LoadStandingsAsync();
             viewModel.StartAutoRefresh();
+            await viewModel.LoadStandingsAsync();
         }
     }
 

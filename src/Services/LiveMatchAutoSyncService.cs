@@ -73,11 +73,14 @@ public sealed class LiveMatchAutoSyncService
         }
 
         var payload = WearMatchPayloadMapper.ToWearPayload(snapshot);
-        await _wearDataSyncService.SendFavoriteMatchAsync(payload, cancellationToken);
+        var sendResult = await _wearDataSyncService.SendFavoriteMatchAsync(payload, cancellationToken);
+        var sent = sendResult.DataItemSent && sendResult.AllMessagesSent;
 
         return new LiveMatchSyncResult(
-            true,
-            $"{successMessage} a {string.Join(", ", watches)}: {match.MatchTitle}",
+            sent,
+            sent
+                ? $"{successMessage} a {string.Join(", ", watches)}: {match.MatchTitle}"
+                : $"No se pudo enviar al reloj: {match.MatchTitle} | {sendResult.ToDiagnosticSummary()}",
             watches);
     }
 }

@@ -34,7 +34,7 @@ public sealed class MockRealMatchFeedService : IRealMatchFeedService
                 0,
                 minute,
                 LiveMatchStatus.Live,
-                isHalfTimePause ? "Entretiempo" : "Segundo tiempo"));
+                isHalfTimePause ? "Entretiempo" : elapsed < HalfTimeStart ? "Primer tiempo" : "Segundo tiempo"));
         }
 
         var next = stagesByMatchNumber.TryGetValue(match.MatchNumber, out var current) ? current + 1 : 1;

@@ -170,9 +170,12 @@ public sealed class MatchesViewModel : BindableObject
             UpdateFavoriteSummary();
             UpdateLatestEventSummary();
             await AutoSyncSavedFavoriteAsync();
-            // Reached only when every step above succeeded, because exceptions from the data
-            // service propagate out of this method.
+            // Reached only when every step above succeeded; a failure goes to the catch below.
             SourceSummary = $"Calendario: {worldCupDataService.SourceName} | Marcadores: ESPN";
+        }
+        catch (Exception ex)
+        {
+            SourceSummary = $"No se pudo actualizar el calendario: {ex.Message}";
         }
         finally
         {

@@ -100,6 +100,10 @@ public sealed class ProjectionViewModel : BindableObject
             SourceSummary =
                 $"Fuente: {projectionService.SourceName} | Actualizado: {projectionService.LastUpdated:dd MMM yyyy}";
         }
+        catch (Exception ex)
+        {
+            SourceSummary = $"No se pudo cargar el Pronostico SR7: {ex.Message}";
+        }
         finally
         {
             IsRefreshing = false;

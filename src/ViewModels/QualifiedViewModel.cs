@@ -190,6 +190,11 @@ public sealed class QualifiedViewModel : BindableObject
             OnPropertyChanged(nameof(HasBracketMatches));
             OnPropertyChanged(nameof(IsEmpty));
         }
+        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
+        {
+            // The timed loop catches only cancellation, so a failed reload must end here.
+            SourceSummary = $"No se pudo actualizar la clasificacion: {ex.Message}";
+        }
         finally
         {
             IsRefreshing = false;

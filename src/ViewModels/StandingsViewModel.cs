@@ -97,6 +97,11 @@ public sealed class StandingsViewModel : BindableObject
             Standings = await worldCupDataService.GetStandingsAsync(cancellationToken);
             SourceSummary = $"Calendario: {worldCupDataService.SourceName} | Tabla: ESPN | Actualizado: {DateTime.Now:h:mm:ss tt}";
         }
+        catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
+        {
+            // A failed load keeps the timed loop alive and shows why.
+            SourceSummary = $"No se pudo actualizar la tabla: {ex.Message}";
+        }
         finally
         {
             // This runs on failure too. Otherwise the command would stay disabled.

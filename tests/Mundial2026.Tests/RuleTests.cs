@@ -93,14 +93,44 @@ public class RuleTests
     {
         var match = Match(73, "Mexico", "Canada");
         Assert.Equal(string.Empty, match.LiveScoreText);
+        var changed = new List<string?>();
+        match.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
 
         match.ApplyLiveSnapshot(2, 2, "120'", "Final", "Penaltis");
+        Assert.Superset(new HashSet<string?> { "HomeScore", "AwayScore", "LiveMinute", "LiveStatus", "LatestEvent" }, changed.ToHashSet());
         match.ApplyShootoutScore(4, 3);
         Assert.Equal("Mexico 2 - 2 Canada (Pen. 4-3)", match.LiveScoreText);
         Assert.Equal("Final | 120' | Penaltis", match.LiveSummary);
 
         match.ApplyShootoutScore(null, null);
         Assert.Equal("Mexico 2 - 2 Canada", match.LiveScoreText);
+    }
+
+    [Fact]
+    public async Task AutoSync_ReportsASendTheWatchRejectedAsNotSent()
+    {
+        TestApp.Reset();
+        var sync = new LiveMatchAutoSyncService(new FavoriteMatchStore(), new LiveMatchStateService(), new RejectingWatch());
+
+        var result = await sync.SaveAndSyncFavoriteAsync(Match(1, "Mexico", "South Africa"));
+
+        Assert.False(result.Sent);
+        Assert.Equal("No se pudo enviar al reloj: Mexico vs South Africa | Datos sin enviar | Mensajes 0/1", result.Message);
+    }
+
+    /// <summary>
+    /// A connected watch that takes no message.
+    /// </summary>
+    private sealed class RejectingWatch : IWearDataSyncService
+    {
+        public Task<IReadOnlyList<string>> GetConnectedWatchNamesAsync(CancellationToken cancellationToken = default) =>
+            Task.FromResult<IReadOnlyList<string>>(["Reloj"]);
+
+        public Task<WearFavoriteMatchSendResult> SendFavoriteMatchAsync(WearFavoriteMatchPayload payload, CancellationToken cancellationToken = default) =>
+            Task.FromResult(new WearFavoriteMatchSendResult(false, string.Empty, [new WearFavoriteMatchNodeResult("Reloj", false)]));
+
+        public Task SendPremiumSettingsAsync(WearPremiumSettingsPayload payload, CancellationToken cancellationToken = default) =>
+            Task.CompletedTask;
     }
 
     [Fact]
