@@ -299,7 +299,7 @@ public sealed class MatchesViewModel : BindableObject
             var change = DetectChange(match, snapshot);
             ApplyLiveSnapshot(match, snapshot);
             SaveLiveScoreCheckpoint(match, snapshot);
-            var result = await liveMatchEventPipeline.ProcessRealFeedChangeAsync(match, change!);
+            var result = await liveMatchEventPipeline.ProcessRealFeedChangeAsync(match, change);
             UpdateFavoriteSummary();
             UpdateLatestEventSummary();
             WearStatus = $"Feed real: {result.Message}";
